@@ -42,8 +42,8 @@ internal class Setup : Form
             Text = "Install SOLVANEX-Weblink for your Windows account.\nOpen the portal directly. No activation code required."
         });
 
-        Button b;
-        Controls.Add(b = new Button
+        Button button;
+        Controls.Add(button = new Button
         {
             Left = 30,
             Top = 265,
@@ -54,7 +54,7 @@ internal class Setup : Form
 
         // Any failure in Install is shown to the user and the window stays open so the install can
         // be retried.
-        b.Click += (sender, args) =>
+        button.Click += (sender, args) =>
         {
             try
             {
